@@ -4,7 +4,7 @@ public partial class Arithmetic
 {
     #region Numeric Types
 
-    private sealed partial class Int64Value : NumberBase
+    public sealed partial class Int64Value : NumberBase
     {
         /// <summary>
         /// Converts the stored 64-bit value to the primitive named by targetType. When
@@ -117,9 +117,14 @@ public partial class Arithmetic
         }
     }
 
-    private sealed partial class DoubleValue : NumberBase
+    public sealed partial class DoubleValue : NumberBase
     {
         private double doubleValue;
+
+        public DoubleValue(double value)
+        {
+            doubleValue = value;
+        }
 
         public override sbyte AsSByte()
         {
@@ -215,9 +220,14 @@ public partial class Arithmetic
         }
     }
 
-    private sealed partial class SingleValue : NumberBase
+    public sealed partial class SingleValue : NumberBase
     {
         private float singleValue;
+
+        public SingleValue(float value)
+        {
+            singleValue = value;
+        }
 
         public override sbyte AsSByte()
         {

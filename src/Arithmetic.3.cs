@@ -2,7 +2,7 @@ using System;
 
 public partial class Arithmetic
 {
-    private sealed partial class DoubleValue : NumberBase
+    public sealed partial class DoubleValue : NumberBase
     {
         public override ulong AsUInt64()
         {
@@ -127,7 +127,7 @@ public partial class Arithmetic
     /// Holds text but derives from NumberBase. It reports TypeCode.Object and exposes the type as
     /// string.
     /// </summary>
-    private sealed class StringConstant : NumberBase
+    public sealed class StringConstant : NumberBase
     {
         private string text;
 
@@ -177,7 +177,7 @@ public partial class Arithmetic
         }
     }
 
-    private sealed class Int16Value : StackValue
+    public sealed class Int16Value : StackValue
     {
         private short value;
 
@@ -245,9 +245,14 @@ public partial class Arithmetic
         }
     }
 
-    private sealed partial class UInt16Value : StackValue
+    public sealed partial class UInt16Value : StackValue
     {
         private ushort value;
+
+        public UInt16Value(ushort value)
+        {
+            this.value = value;
+        }
 
         public override object GetRawValue()
         {
@@ -301,7 +306,7 @@ public partial class Arithmetic
         }
     }
 
-    private sealed class BoolValue : StackValue
+    public sealed class BoolValue : StackValue
     {
         private bool value;
 
@@ -337,7 +342,7 @@ public partial class Arithmetic
         }
     }
 
-    private sealed class CharValue : StackValue
+    public sealed class CharValue : StackValue
     {
         private char value;
 
@@ -403,9 +408,14 @@ public partial class Arithmetic
         }
     }
 
-    private sealed partial class ByteValue : StackValue
+    public sealed partial class ByteValue : StackValue
     {
         private byte value;
+
+        public ByteValue(byte value)
+        {
+            this.value = value;
+        }
 
         public override uint AsUInt32()
         {
@@ -459,9 +469,14 @@ public partial class Arithmetic
         }
     }
 
-    private sealed partial class SByteValue : StackValue
+    public sealed partial class SByteValue : StackValue
     {
         private sbyte value;
+
+        public SByteValue(sbyte value)
+        {
+            this.value = value;
+        }
 
         public override object GetRawValue()
         {
@@ -521,7 +536,7 @@ public partial class Arithmetic
         }
     }
 
-    private sealed class UInt32Value : StackValue
+    public sealed class UInt32Value : StackValue
     {
         private uint value;
 
@@ -582,9 +597,14 @@ public partial class Arithmetic
         }
     }
 
-    private sealed partial class UInt64Value : StackValue
+    public sealed partial class UInt64Value : StackValue
     {
         private ulong value;
+
+        public UInt64Value(ulong value)
+        {
+            this.value = value;
+        }
 
         public override byte AsByte()
         {
@@ -655,7 +675,7 @@ public partial class Arithmetic
         }
     }
 
-    private sealed class BoxedObject : NumberBase
+    public sealed class BoxedObject : NumberBase
     {
         private object value;
 
@@ -718,11 +738,17 @@ public partial class Arithmetic
         }
     }
 
-    private sealed partial class BranchOperation : NumberBase
+    public sealed partial class BranchOperation : NumberBase
     {
         private Type boxedType;
         private StackValue inner;
         private object boxedValue;
+
+        public BranchOperation(object boxedPointer, Type pointerType)
+        {
+            boxedType = pointerType;
+            SetRawValue(boxedPointer);
+        }
 
         public override object GetRawValue()
         {

@@ -4,7 +4,7 @@ using System.Threading;
 
 public partial class Arithmetic
 {
-    private sealed partial class BranchOperation : NumberBase
+    public sealed partial class BranchOperation : NumberBase
     {
         /// <summary>
         /// Pointer-sized subtraction; the operand whose width is checked is left if it is a
@@ -239,9 +239,14 @@ public partial class Arithmetic
         }
     }
 
-    private sealed partial class FieldCopier : NumberBase
+    public sealed partial class FieldCopier : NumberBase
     {
         private object target;
+
+        public FieldCopier(object target)
+        {
+            this.target = target;
+        }
 
         /// <summary>
         /// Only value types or null are accepted, because Resolve copies fields into a fresh
@@ -294,9 +299,14 @@ public partial class Arithmetic
         }
     }
 
-    private sealed partial class ArgumentsValue : NumberBase
+    public sealed partial class ArgumentsValue : NumberBase
     {
         private Array array;
+
+        public ArgumentsValue(Array array)
+        {
+            this.array = array;
+        }
 
         public override object GetRawValue()
         {
@@ -322,7 +332,7 @@ public partial class Arithmetic
         }
     }
 
-    private abstract class MemberAccessor : NumberBase
+    public abstract class MemberAccessor : NumberBase
     {
         /// <summary>
         /// Every accessor counts as true, whatever it wraps.
@@ -333,9 +343,14 @@ public partial class Arithmetic
         }
     }
 
-    private sealed partial class DelegatingValue : MemberAccessor
+    public sealed partial class DelegatingValue : MemberAccessor
     {
         private StackValue source;
+
+        public DelegatingValue(StackValue source)
+        {
+            this.source = source;
+        }
 
         public override Type AsType()
         {
@@ -373,9 +388,14 @@ public partial class Arithmetic
         }
     }
 
-    private sealed partial class BarrierValue : NumberBase
+    public sealed partial class BarrierValue : NumberBase
     {
         private StackValue source;
+
+        public BarrierValue(StackValue source)
+        {
+            this.source = source;
+        }
 
         public override NumberBase AsPrimitive()
         {

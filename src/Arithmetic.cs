@@ -1,5 +1,11 @@
 public partial class Arithmetic {
-    private sealed partial class IntegerValue : Arithmetic.NumberBase {
+    public sealed partial class IntegerValue : Arithmetic.NumberBase {
+        private int intValue;
+
+        public IntegerValue(int value) {
+            intValue = value;
+        }
+
         public override double AsDouble() {
             return intValue;
         }
@@ -163,8 +169,12 @@ public partial class Arithmetic {
         }
     }
 
-    private sealed partial class Int64Value : Arithmetic.NumberBase {
+    public sealed partial class Int64Value : Arithmetic.NumberBase {
         private long longValue;
+
+        public Int64Value(long value) {
+            longValue = value;
+        }
 
         public override void SetRawValue(object value) {
             // Convert.ToInt64 throws OverflowException for values outside the long range and
