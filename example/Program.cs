@@ -14,8 +14,8 @@ public static class Program
         Arithmetic.StackValue quotient = Arithmetic.DoubleValue.DivideValues(new Arithmetic.DoubleValue(1.0), new Arithmetic.DoubleValue(8.0), false);
         Console.WriteLine("double 1 / 8 = " + quotient.AsDouble());
 
-        Arithmetic.StackValue pointer = new Arithmetic.BranchOperation(Pointer.Box((void*)0x1000, typeof(int*)), typeof(int*));
-        Arithmetic.StackValue moved = Arithmetic.BranchOperation.Add(pointer, new Arithmetic.Int64Value(16), false, false);
+        Arithmetic.StackValue pointer = new Arithmetic.PointerValue(Pointer.Box((void*)0x1000, typeof(int*)), typeof(int*));
+        Arithmetic.StackValue moved = Arithmetic.PointerValue.Add(pointer, new Arithmetic.Int64Value(16), false, false);
         Console.WriteLine("pointer 0x1000 + 16 = 0x" + ((ulong)moved.AsPointer()).ToString("X") + " as " + moved.AsType());
 
         try

@@ -4,16 +4,16 @@ using System.Threading;
 
 public partial class Arithmetic
 {
-    public sealed partial class BranchOperation : NumberBase
+    public sealed partial class PointerValue : NumberBase
     {
         /// <summary>
         /// Pointer-sized subtraction; the operand whose width is checked is left if it is a
-        /// BranchOperation, else right, so at least one side must be one or the cast throws
+        /// PointerValue, else right, so at least one side must be one or the cast throws
         /// InvalidCastException.
         /// </summary>
         public static unsafe StackValue Subtract(StackValue left, StackValue right, bool checkOverflow, bool isUnsigned)
         {
-            BranchOperation operand = left is BranchOperation ? (BranchOperation)left : (BranchOperation)right;
+            PointerValue operand = left is PointerValue ? (PointerValue)left : (PointerValue)right;
             IntPtr result;
             // A UInt32 type code selects 32-bit arithmetic; any other code takes the 64-bit path.
             if (operand.GetTypeCode() == TypeCode.UInt32)
@@ -60,7 +60,7 @@ public partial class Arithmetic
             // The result is boxed again as a pointer of the operand's own type, so the pointer
             // type passes through the arithmetic.
             object boxed = Pointer.Box(result.ToPointer(), operand.AsType());
-            return new BranchOperation(boxed, operand.AsType());
+            return new PointerValue(boxed, operand.AsType());
         }
 
         /// <summary>
@@ -113,7 +113,7 @@ public partial class Arithmetic
         /// </summary>
         public static unsafe StackValue Add(StackValue left, StackValue right, bool checkOverflow, bool isUnsigned)
         {
-            BranchOperation operand = left is BranchOperation ? (BranchOperation)left : (BranchOperation)right;
+            PointerValue operand = left is PointerValue ? (PointerValue)left : (PointerValue)right;
             IntPtr result;
             if (operand.GetTypeCode() == TypeCode.UInt32)
             {
@@ -152,7 +152,7 @@ public partial class Arithmetic
                 result = new IntPtr(value);
             }
             object boxed = Pointer.Box(result.ToPointer(), operand.AsType());
-            return new BranchOperation(boxed, operand.AsType());
+            return new PointerValue(boxed, operand.AsType());
         }
 
         public override bool AsBoolean()
@@ -169,9 +169,9 @@ public partial class Arithmetic
         // Result flags: 1 = less, 2 = equal, 4 = greater.
         public static StackValue Compare(StackValue left, StackValue right, bool isUnsigned)
         {
-            // As in Add and Subtract, the operand whose width is checked must be a BranchOperation
+            // As in Add and Subtract, the operand whose width is checked must be a PointerValue
             // on one side or the other.
-            BranchOperation operand = left is BranchOperation ? (BranchOperation)left : (BranchOperation)right;
+            PointerValue operand = left is PointerValue ? (PointerValue)left : (PointerValue)right;
             int flags;
             if (operand.GetTypeCode() == TypeCode.UInt32)
             {
@@ -235,15 +235,15 @@ public partial class Arithmetic
         /// </summary>
         public override StackValue Resolve()
         {
-            return new BranchOperation(boxedValue, boxedType);
+            return new PointerValue(boxedValue, boxedType);
         }
     }
 
-    public sealed partial class FieldCopier : NumberBase
+    public sealed partial class StructValue : NumberBase
     {
         private object target;
 
-        public FieldCopier(object target)
+        public StructValue(object target)
         {
             this.target = target;
         }
@@ -285,7 +285,7 @@ public partial class Arithmetic
                     field.SetValue(copy, field.GetValue(target));
                 }
             }
-            return new FieldCopier(copy);
+            return new StructValue(copy);
         }
 
         public override object GetRawValue()
@@ -299,11 +299,11 @@ public partial class Arithmetic
         }
     }
 
-    public sealed partial class ArgumentsValue : NumberBase
+    public sealed partial class ArrayValue : NumberBase
     {
         private Array array;
 
-        public ArgumentsValue(Array array)
+        public ArrayValue(Array array)
         {
             this.array = array;
         }
@@ -328,7 +328,7 @@ public partial class Arithmetic
         public override StackValue Resolve()
         {
             // The new holder refers to the same array instance; the elements are not cloned.
-            return new ArgumentsValue(array);
+            return new ArrayValue(array);
         }
     }
 

@@ -738,13 +738,13 @@ public partial class Arithmetic
         }
     }
 
-    public sealed partial class BranchOperation : NumberBase
+    public sealed partial class PointerValue : NumberBase
     {
         private Type boxedType;
         private StackValue inner;
         private object boxedValue;
 
-        public BranchOperation(object boxedPointer, Type pointerType)
+        public PointerValue(object boxedPointer, Type pointerType)
         {
             boxedType = pointerType;
             SetRawValue(boxedPointer);

@@ -22,9 +22,9 @@ public struct Pair
 
 public class JobTests
 {
-    public static unsafe BranchOperation PointerAt(long address)
+    public static unsafe PointerValue PointerAt(long address)
     {
-        return new BranchOperation(Pointer.Box((void*)address, typeof(int*)), typeof(int*));
+        return new PointerValue(Pointer.Box((void*)address, typeof(int*)), typeof(int*));
     }
 
     [Fact]
@@ -100,19 +100,19 @@ public class JobTests
     [Fact]
     public unsafe void PointerArithmetic()
     {
-        BranchOperation start = PointerAt(0x1000);
-        StackValue moved = BranchOperation.Add(start, new Int64Value(0x10), false, false);
+        PointerValue start = PointerAt(0x1000);
+        StackValue moved = PointerValue.Add(start, new Int64Value(0x10), false, false);
         Assert.Equal(typeof(int*), moved.AsType());
         Assert.Equal(0x1010L, (long)moved.AsPointer());
         Assert.Equal(0x1010L, moved.AsInt64());
         // The pointer may stand on either side.
-        Assert.Equal(0x1020L, BranchOperation.Add(new Int64Value(0x10), moved, true, true).AsInt64());
-        StackValue distance = BranchOperation.Subtract(moved, start, true, false);
+        Assert.Equal(0x1020L, PointerValue.Add(new Int64Value(0x10), moved, true, true).AsInt64());
+        StackValue distance = PointerValue.Subtract(moved, start, true, false);
         Assert.Equal(0x10L, distance.AsInt64());
         Assert.Equal(typeof(int*), distance.AsType());
-        Assert.Equal(1, BranchOperation.Compare(start, moved, false).AsInt32());
-        Assert.Equal(2, BranchOperation.Compare(new Int64Value(0x1010), moved, true).AsInt32());
-        Assert.Equal(4, BranchOperation.Compare(PointerAt(-1), start, true).AsInt32());
+        Assert.Equal(1, PointerValue.Compare(start, moved, false).AsInt32());
+        Assert.Equal(2, PointerValue.Compare(new Int64Value(0x1010), moved, true).AsInt32());
+        Assert.Equal(4, PointerValue.Compare(PointerAt(-1), start, true).AsInt32());
     }
 
     [Fact]
@@ -161,11 +161,11 @@ public class JobTests
         Assert.Equal(1, original.AsInt32());
         Assert.Equal(2, copy.AsInt32());
 
-        BranchOperation pointer = PointerAt(0x10);
+        PointerValue pointer = PointerAt(0x10);
         pointer.SetRawValue(Pointer.Box((void*)0x20, typeof(int*)));
         Assert.Equal(0x20L, pointer.AsInt64());
 
-        FieldCopier holder = new FieldCopier(new Pair(1, 7));
+        StructValue holder = new StructValue(new Pair(1, 7));
         StackValue structCopy = holder.Resolve();
         structCopy.SetField(typeof(Pair).GetField("First"), 9);
         Assert.Equal(1, ((Pair)holder.GetRawValue()).First);
@@ -173,7 +173,7 @@ public class JobTests
         Assert.Equal(7L, ((Pair)structCopy.GetRawValue()).Second);
 
         int[] items = { 1, 2 };
-        Assert.Same(items, new ArgumentsValue(items).Resolve().GetRawValue());
+        Assert.Same(items, new ArrayValue(items).Resolve().GetRawValue());
     }
 
     [Fact]
@@ -186,7 +186,7 @@ public class JobTests
         reference.Resolve().SetRawValue(8);
         Assert.Equal(8, target.AsInt32());
 
-        FieldCopier holder = new FieldCopier(new Pair(1, 0));
+        StructValue holder = new StructValue(new Pair(1, 0));
         new DelegatingValue(holder).SetField(typeof(Pair).GetField("First"), 3);
         Assert.Equal(3, ((Pair)holder.GetRawValue()).First);
 
@@ -209,7 +209,7 @@ public class JobTests
         Assert.False(new BoolValue(false).AsBoolean());
         Assert.True(new UInt64Value(1UL << 32).IsTrue());
         Assert.True(new BoxedObject(new object()).AsBoolean());
-        Assert.False(new ArgumentsValue(null).AsBoolean());
+        Assert.False(new ArrayValue(null).AsBoolean());
         Assert.True(PointerAt(0).AsBoolean());
         // An accessor is true whatever it holds; a barrier passes the test on to its source.
         Assert.True(new DelegatingValue(new IntegerValue(0)).IsTrue());

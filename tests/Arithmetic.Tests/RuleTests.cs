@@ -11,10 +11,10 @@ public class RuleTests
         Assert.Throws<OverflowException>(() => IntegerValue.Subtract(new IntegerValue(1), new IntegerValue(2), true, true));
         Assert.Throws<OverflowException>(() => Int64Value.Add(new Int64Value(long.MaxValue), new Int64Value(1), true, false));
         Assert.Throws<OverflowException>(() => Int64Value.Multiply(new Int64Value(-1), new Int64Value(2), true, true));
-        Assert.Throws<OverflowException>(() => BranchOperation.Subtract(JobTests.PointerAt(1), new Int64Value(2), true, true));
+        Assert.Throws<OverflowException>(() => PointerValue.Subtract(JobTests.PointerAt(1), new Int64Value(2), true, true));
         // Unchecked, the same operations wrap.
         Assert.Equal(-2, IntegerValue.Multiply(new IntegerValue(int.MaxValue), new IntegerValue(2), false, false).AsInt32());
-        Assert.Equal(-1L, BranchOperation.Subtract(JobTests.PointerAt(1), new Int64Value(2), false, true).AsInt64());
+        Assert.Equal(-1L, PointerValue.Subtract(JobTests.PointerAt(1), new Int64Value(2), false, true).AsInt64());
     }
 
     [Fact]
@@ -70,8 +70,8 @@ public class RuleTests
     [Fact]
     public void SetRawValueRefusesWhatItCannotHold()
     {
-        Assert.Throws<ArgumentException>(() => new FieldCopier(null).SetRawValue(new object()));
-        Assert.Throws<InvalidCastException>(() => new ArgumentsValue(null).SetRawValue("text"));
+        Assert.Throws<ArgumentException>(() => new StructValue(null).SetRawValue(new object()));
+        Assert.Throws<InvalidCastException>(() => new ArrayValue(null).SetRawValue("text"));
         Assert.Throws<OverflowException>(() => new ByteValue(0).SetRawValue(300));
         Assert.Throws<OverflowException>(() => new IntegerValue(0).SetRawValue(long.MaxValue));
     }
