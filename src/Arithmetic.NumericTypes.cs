@@ -172,14 +172,14 @@ public partial class Arithmetic
             return doubleValue;
         }
 
-        public static StackValue Add(StackValue left, StackValue right, bool checkOverflow, bool unwrap)
+        public static StackValue Add(StackValue left, StackValue right, bool checkOverflow, bool isUnsigned)
         {
             double sum;
-            // With unwrap set, both operands are unwrapped before reading. Otherwise they are read
-            // as they are.
-            if (unwrap)
+            // With isUnsigned set, both operands are read as unsigned first, so an int64 -1 adds as
+            // 18446744073709551615. Otherwise they are read as they are.
+            if (isUnsigned)
             {
-                sum = left.Unwrap().AsDouble() + right.Unwrap().AsDouble();
+                sum = left.AsUnsigned().AsDouble() + right.AsUnsigned().AsDouble();
             }
             else
             {
@@ -199,14 +199,14 @@ public partial class Arithmetic
             return new DoubleValue(-value.AsDouble());
         }
 
-        public static StackValue Multiply(StackValue left, StackValue right, bool checkOverflow, bool unwrap)
+        public static StackValue Multiply(StackValue left, StackValue right, bool checkOverflow, bool isUnsigned)
         {
             double leftValue;
-            if (unwrap)
-                leftValue = left.Unwrap().AsDouble();
+            if (isUnsigned)
+                leftValue = left.AsUnsigned().AsDouble();
             else
                 leftValue = left.AsDouble();
-            double rightValue = (unwrap ? right.Unwrap() : right).AsDouble();
+            double rightValue = (isUnsigned ? right.AsUnsigned() : right).AsDouble();
             // Floating-point arithmetic never overflows in C#; results become Infinity. Both
             // branches therefore compute the same product, and checkOverflow has no effect.
             if (checkOverflow)
@@ -300,18 +300,18 @@ public partial class Arithmetic
             return singleValue;
         }
 
-        public static StackValue Subtract(StackValue left, StackValue right, bool checkOverflow, bool unwrap)
+        public static StackValue Subtract(StackValue left, StackValue right, bool checkOverflow, bool isUnsigned)
         {
             float leftValue;
-            if (unwrap)
-                leftValue = left.Unwrap().AsSingle();
+            if (isUnsigned)
+                leftValue = left.AsUnsigned().AsSingle();
             else
             {
                 leftValue = left.AsSingle();
             }
             float rightValue;
-            if (unwrap)
-                rightValue = right.Unwrap().AsSingle();
+            if (isUnsigned)
+                rightValue = right.AsUnsigned().AsSingle();
             else
             {
                 rightValue = right.AsSingle();
@@ -321,10 +321,10 @@ public partial class Arithmetic
             return new SingleValue(checkOverflow ? leftValue - rightValue : leftValue - rightValue);
         }
 
-        public static StackValue Divide(StackValue left, StackValue right, bool unwrap)
+        public static StackValue Divide(StackValue left, StackValue right, bool isUnsigned)
         {
-            float leftValue = (!unwrap ? left : left.Unwrap()).AsSingle();
-            float rightValue = (!unwrap ? right : right.Unwrap()).AsSingle();
+            float leftValue = (!isUnsigned ? left : left.AsUnsigned()).AsSingle();
+            float rightValue = (!isUnsigned ? right : right.AsUnsigned()).AsSingle();
             // Division by zero gives Infinity or NaN rather than throwing.
             return new SingleValue(leftValue / rightValue);
         }
@@ -354,11 +354,11 @@ public partial class Arithmetic
         /// Returns 2 for equal, 4 for greater and 1 otherwise, so they act as distinct bit flags.
         /// Any comparison with NaN is unordered and falls through to 1.
         /// </summary>
-        public static StackValue CompareTo(StackValue left, StackValue right, bool unwrap)
+        public static StackValue CompareTo(StackValue left, StackValue right, bool isUnsigned)
         {
             int result;
-            float leftValue = (!unwrap ? left : left.Unwrap()).AsSingle();
-            float rightValue = (!unwrap ? right : right.Unwrap()).AsSingle();
+            float leftValue = (!isUnsigned ? left : left.AsUnsigned()).AsSingle();
+            float rightValue = (!isUnsigned ? right : right.AsUnsigned()).AsSingle();
             if (leftValue == rightValue)
             {
                 result = 2;
@@ -374,15 +374,15 @@ public partial class Arithmetic
             return new IntegerValue(result);
         }
 
-        public static StackValue Multiply(StackValue left, StackValue right, bool checkOverflow, bool unwrap)
+        public static StackValue Multiply(StackValue left, StackValue right, bool checkOverflow, bool isUnsigned)
         {
             float leftValue;
             float rightValue;
-            if (unwrap)
+            if (isUnsigned)
             {
-                var unwrappedLeft = left.Unwrap();
+                var unwrappedLeft = left.AsUnsigned();
                 leftValue = unwrappedLeft.AsSingle();
-                var unwrappedRight = right.Unwrap();
+                var unwrappedRight = right.AsUnsigned();
                 rightValue = unwrappedRight.AsSingle();
             }
             else
@@ -393,13 +393,13 @@ public partial class Arithmetic
             return new SingleValue(checkOverflow ? leftValue * rightValue : leftValue * rightValue);
         }
 
-        public static StackValue Add(StackValue left, StackValue right, bool checkOverflow, bool unwrap)
+        public static StackValue Add(StackValue left, StackValue right, bool checkOverflow, bool isUnsigned)
         {
             float leftValue;
             float rightValue;
-            var leftSingle = (!unwrap ? left : left.Unwrap()).AsSingle();
+            var leftSingle = (!isUnsigned ? left : left.AsUnsigned()).AsSingle();
             leftValue = leftSingle;
-            var rightSingle = unwrap ? right.Unwrap().AsSingle() : right.AsSingle();
+            var rightSingle = isUnsigned ? right.AsUnsigned().AsSingle() : right.AsSingle();
             rightValue = rightSingle;
             return new SingleValue(checkOverflow ? leftValue + rightValue : leftValue + rightValue);
         }

@@ -21,13 +21,13 @@ public partial class Arithmetic
         /// side is NaN, both tests below are false, so the result is 1. For example, 3.0 against
         /// 3.0 gives 2 and 5.5 against 2.0 gives 4.
         /// </summary>
-        public static StackValue CompareValues(StackValue left, StackValue right, bool unwrap)
+        public static StackValue CompareValues(StackValue left, StackValue right, bool isUnsigned)
         {
-            // When unwrap is set, each operand is unwrapped before it is read as a double, so a
-            // wrapper compares by the value it holds.
-            StackValue first = unwrap ? left.Unwrap() : left;
+            // When isUnsigned is set, each operand is read as unsigned before it is read as a double,
+            // so an int64 -1 compares as 18446744073709551615.
+            StackValue first = isUnsigned ? left.AsUnsigned() : left;
             double x = first.AsDouble();
-            StackValue second = unwrap ? right.Unwrap() : right;
+            StackValue second = isUnsigned ? right.AsUnsigned() : right;
             double y = second.AsDouble();
             int result;
             if (x == y)
@@ -64,11 +64,11 @@ public partial class Arithmetic
         /// This is IEEE division, so a zero divisor never throws. 1.0 / 0.0 gives positive infinity
         /// and 0.0 / 0.0 gives NaN.
         /// </summary>
-        public static StackValue DivideValues(StackValue left, StackValue right, bool unwrap)
+        public static StackValue DivideValues(StackValue left, StackValue right, bool isUnsigned)
         {
-            StackValue first = unwrap ? left.Unwrap() : left;
+            StackValue first = isUnsigned ? left.AsUnsigned() : left;
             double x = first.AsDouble();
-            StackValue second = unwrap ? right.Unwrap() : right;
+            StackValue second = isUnsigned ? right.AsUnsigned() : right;
             double y = second.AsDouble();
             return new DoubleValue(x / y);
         }
@@ -100,11 +100,11 @@ public partial class Arithmetic
         /// The result is an IEEE double, so an overflowing difference becomes an infinity instead
         /// of throwing.
         /// </summary>
-        public static StackValue SubtractValues(StackValue left, StackValue right, bool overflowCheck, bool unwrap)
+        public static StackValue SubtractValues(StackValue left, StackValue right, bool overflowCheck, bool isUnsigned)
         {
-            StackValue first = unwrap ? left.Unwrap() : left;
+            StackValue first = isUnsigned ? left.AsUnsigned() : left;
             double x = first.AsDouble();
-            StackValue second = unwrap ? right.Unwrap() : right;
+            StackValue second = isUnsigned ? right.AsUnsigned() : right;
             double y = second.AsDouble();
             return new DoubleValue(x - y);
         }

@@ -338,7 +338,7 @@ public partial class Arithmetic {
             return new Int64Value(signedDividend % signedDivisor);
         }
 
-        public override StackValue Unwrap() {
+        public override StackValue AsUnsigned() {
             // This reinterprets the bits without a range check, so a stored -1 becomes
             // 18446744073709551615.
             return new UInt64Value((ulong)longValue);

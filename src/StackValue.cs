@@ -106,7 +106,10 @@ public partial class Arithmetic
             return Type.GetTypeCode(AsType());
         }
 
-        public virtual StackValue Unwrap()
+        /// <summary>
+        /// The value read as unsigned; one with no unsigned form of its own returns itself.
+        /// </summary>
+        public virtual StackValue AsUnsigned()
         {
             return this;
         }

@@ -73,7 +73,7 @@ public class JobTests
     [Fact]
     public void DoubleArithmetic()
     {
-        // Unwrapping reads an int64 as its unsigned bits.
+        // The unsigned form reads an int64 as its unsigned bits.
         Assert.Equal(1.8446744073709552E+19, DoubleValue.Add(new Int64Value(-1), new DoubleValue(0), false, true).AsDouble());
         Assert.Equal(-1.0, DoubleValue.Add(new Int64Value(-1), new DoubleValue(0), false, false).AsDouble());
         Assert.Equal(3.5, DoubleValue.SubtractValues(new DoubleValue(5.5), new DoubleValue(2), false, true).AsDouble());
