@@ -11,7 +11,7 @@ public static class Program
         Arithmetic.StackValue product = Arithmetic.Int64Value.Multiply(new Arithmetic.Int64Value(1L << 40), new Arithmetic.Int64Value(3), true, false);
         Console.WriteLine("int64 2^40 * 3 = " + product.AsInt64());
 
-        Arithmetic.StackValue quotient = Arithmetic.DoubleValue.DivideValues(new Arithmetic.DoubleValue(1.0), new Arithmetic.DoubleValue(8.0), false);
+        Arithmetic.StackValue quotient = Arithmetic.DoubleValue.Divide(new Arithmetic.DoubleValue(1.0), new Arithmetic.DoubleValue(8.0), false);
         Console.WriteLine("double 1 / 8 = " + quotient.AsDouble());
 
         Arithmetic.StackValue pointer = new Arithmetic.PointerValue(Pointer.Box((void*)0x1000, typeof(int*)), typeof(int*));

@@ -354,7 +354,7 @@ public partial class Arithmetic
         /// Returns 2 for equal, 4 for greater and 1 otherwise, so they act as distinct bit flags.
         /// Any comparison with NaN is unordered and falls through to 1.
         /// </summary>
-        public static StackValue CompareTo(StackValue left, StackValue right, bool isUnsigned)
+        public static StackValue Compare(StackValue left, StackValue right, bool isUnsigned)
         {
             int result;
             float leftValue = (!isUnsigned ? left : left.AsUnsigned()).AsSingle();

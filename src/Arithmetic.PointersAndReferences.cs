@@ -209,9 +209,9 @@ public partial class Arithmetic
             return new IntegerValue(flags);
         }
 
-        public override object ChangeType(Type type, bool flag)
+        public override object ChangeType(Type targetType, bool unsignedSource)
         {
-            return inner.ChangeType(type, flag);
+            return inner.ChangeType(targetType, unsignedSource);
         }
 
         public override short AsInt16()

@@ -21,7 +21,7 @@ public partial class Arithmetic
         /// side is NaN, both tests below are false, so the result is 1. For example, 3.0 against
         /// 3.0 gives 2 and 5.5 against 2.0 gives 4.
         /// </summary>
-        public static StackValue CompareValues(StackValue left, StackValue right, bool isUnsigned)
+        public static StackValue Compare(StackValue left, StackValue right, bool isUnsigned)
         {
             // When isUnsigned is set, each operand is read as unsigned before it is read as a double,
             // so an int64 -1 compares as 18446744073709551615.
@@ -64,7 +64,7 @@ public partial class Arithmetic
         /// This is IEEE division, so a zero divisor never throws. 1.0 / 0.0 gives positive infinity
         /// and 0.0 / 0.0 gives NaN.
         /// </summary>
-        public static StackValue DivideValues(StackValue left, StackValue right, bool isUnsigned)
+        public static StackValue Divide(StackValue left, StackValue right, bool isUnsigned)
         {
             StackValue first = isUnsigned ? left.AsUnsigned() : left;
             double x = first.AsDouble();
@@ -100,7 +100,7 @@ public partial class Arithmetic
         /// The result is an IEEE double, so an overflowing difference becomes an infinity instead
         /// of throwing.
         /// </summary>
-        public static StackValue SubtractValues(StackValue left, StackValue right, bool overflowCheck, bool isUnsigned)
+        public static StackValue Subtract(StackValue left, StackValue right, bool checkOverflow, bool isUnsigned)
         {
             StackValue first = isUnsigned ? left.AsUnsigned() : left;
             double x = first.AsDouble();
@@ -700,12 +700,12 @@ public partial class Arithmetic
         }
 
         /// <summary>
-        /// Compares by reference only, using the same 1, 2 and 4 codes as CompareValues. Two nulls
+        /// Compares by reference only, using the same 1, 2 and 4 codes as DoubleValue.Compare. Two nulls
         /// or the same instance give 2. A non-null left operand with a null right operand gives 4.
         /// Every other case gives 1, including a null left operand and two distinct non-null
         /// objects.
         /// </summary>
-        public static StackValue CompareObjects(StackValue left, StackValue right)
+        public static StackValue Compare(StackValue left, StackValue right)
         {
             object first = left.GetRawValue();
             object second = right.GetRawValue();

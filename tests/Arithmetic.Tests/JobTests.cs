@@ -76,12 +76,12 @@ public class JobTests
         // The unsigned form reads an int64 as its unsigned bits.
         Assert.Equal(1.8446744073709552E+19, DoubleValue.Add(new Int64Value(-1), new DoubleValue(0), false, true).AsDouble());
         Assert.Equal(-1.0, DoubleValue.Add(new Int64Value(-1), new DoubleValue(0), false, false).AsDouble());
-        Assert.Equal(3.5, DoubleValue.SubtractValues(new DoubleValue(5.5), new DoubleValue(2), false, true).AsDouble());
+        Assert.Equal(3.5, DoubleValue.Subtract(new DoubleValue(5.5), new DoubleValue(2), false, true).AsDouble());
         Assert.Equal(6.0, DoubleValue.Multiply(new DoubleValue(1.5), new IntegerValue(4), true, false).AsDouble());
-        Assert.Equal(0.125, DoubleValue.DivideValues(new DoubleValue(1), new DoubleValue(8), false).AsDouble());
+        Assert.Equal(0.125, DoubleValue.Divide(new DoubleValue(1), new DoubleValue(8), false).AsDouble());
         Assert.Equal(-2.5, DoubleValue.Negate(new DoubleValue(2.5)).AsDouble());
-        Assert.Equal(4, DoubleValue.CompareValues(new DoubleValue(5.5), new DoubleValue(2), false).AsInt32());
-        Assert.Equal(2, DoubleValue.CompareValues(new DoubleValue(3), new DoubleValue(3), true).AsInt32());
+        Assert.Equal(4, DoubleValue.Compare(new DoubleValue(5.5), new DoubleValue(2), false).AsInt32());
+        Assert.Equal(2, DoubleValue.Compare(new DoubleValue(3), new DoubleValue(3), true).AsInt32());
     }
 
     [Fact]
@@ -93,8 +93,8 @@ public class JobTests
         Assert.Equal(6f, SingleValue.Multiply(new SingleValue(1.5f), new SingleValue(4), false, true).AsSingle());
         Assert.Equal(0.25f, SingleValue.Divide(new SingleValue(1), new SingleValue(4), false).AsSingle());
         Assert.Equal(-2f, SingleValue.Negate(new SingleValue(2)).AsSingle());
-        Assert.Equal(4, SingleValue.CompareTo(new SingleValue(2), new SingleValue(1), false).AsInt32());
-        Assert.Equal(2, SingleValue.CompareTo(new SingleValue(2), new SingleValue(2), true).AsInt32());
+        Assert.Equal(4, SingleValue.Compare(new SingleValue(2), new SingleValue(1), false).AsInt32());
+        Assert.Equal(2, SingleValue.Compare(new SingleValue(2), new SingleValue(2), true).AsInt32());
     }
 
     [Fact]
@@ -119,11 +119,11 @@ public class JobTests
     public void ReferenceComparison()
     {
         object item = new object();
-        Assert.Equal(2, BoxedObject.CompareObjects(new BoxedObject(item), new BoxedObject(item)).AsInt32());
-        Assert.Equal(2, BoxedObject.CompareObjects(new BoxedObject(null), new BoxedObject(null)).AsInt32());
-        Assert.Equal(4, BoxedObject.CompareObjects(new BoxedObject(item), new BoxedObject(null)).AsInt32());
-        Assert.Equal(1, BoxedObject.CompareObjects(new BoxedObject(null), new BoxedObject(item)).AsInt32());
-        Assert.Equal(1, BoxedObject.CompareObjects(new BoxedObject(item), new BoxedObject(new object())).AsInt32());
+        Assert.Equal(2, BoxedObject.Compare(new BoxedObject(item), new BoxedObject(item)).AsInt32());
+        Assert.Equal(2, BoxedObject.Compare(new BoxedObject(null), new BoxedObject(null)).AsInt32());
+        Assert.Equal(4, BoxedObject.Compare(new BoxedObject(item), new BoxedObject(null)).AsInt32());
+        Assert.Equal(1, BoxedObject.Compare(new BoxedObject(null), new BoxedObject(item)).AsInt32());
+        Assert.Equal(1, BoxedObject.Compare(new BoxedObject(item), new BoxedObject(new object())).AsInt32());
     }
 
     [Fact]

@@ -24,7 +24,7 @@ public class RuleTests
         Assert.Throws<DivideByZeroException>(() => IntegerValue.Remainder(new IntegerValue(1), new IntegerValue(0), true));
         Assert.Throws<DivideByZeroException>(() => Int64Value.Divide(new Int64Value(1), new Int64Value(0), true));
         Assert.Throws<DivideByZeroException>(() => Int64Value.Remainder(new Int64Value(1), new Int64Value(0), false));
-        Assert.Equal(double.PositiveInfinity, DoubleValue.DivideValues(new DoubleValue(1), new DoubleValue(0), false).AsDouble());
+        Assert.Equal(double.PositiveInfinity, DoubleValue.Divide(new DoubleValue(1), new DoubleValue(0), false).AsDouble());
         Assert.True(float.IsNaN(SingleValue.Divide(new SingleValue(0), new SingleValue(0), true).AsSingle()));
     }
 
@@ -46,9 +46,9 @@ public class RuleTests
     [Fact]
     public void NaNComparesAsLess()
     {
-        Assert.Equal(1, DoubleValue.CompareValues(new DoubleValue(double.NaN), new DoubleValue(1), false).AsInt32());
-        Assert.Equal(1, DoubleValue.CompareValues(new DoubleValue(1), new DoubleValue(double.NaN), true).AsInt32());
-        Assert.Equal(1, SingleValue.CompareTo(new SingleValue(1), new SingleValue(float.NaN), false).AsInt32());
+        Assert.Equal(1, DoubleValue.Compare(new DoubleValue(double.NaN), new DoubleValue(1), false).AsInt32());
+        Assert.Equal(1, DoubleValue.Compare(new DoubleValue(1), new DoubleValue(double.NaN), true).AsInt32());
+        Assert.Equal(1, SingleValue.Compare(new SingleValue(1), new SingleValue(float.NaN), false).AsInt32());
     }
 
     [Fact]
