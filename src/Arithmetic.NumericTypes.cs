@@ -100,7 +100,7 @@ public partial class Arithmetic
 
         public override bool AsBoolean()
         {
-            return unchecked(longValue != 0L);
+            return longValue != 0L;
         }
         public static StackValue Negate(StackValue value)
         {
@@ -162,9 +162,9 @@ public partial class Arithmetic
             return (char)(ushort)doubleValue;
         }
 
-        public override System.TypeCode GetTypeCode()
+        public override TypeCode GetTypeCode()
         {
-            return System.TypeCode.Double;
+            return TypeCode.Double;
         }
 
         public override double AsDouble()
@@ -183,8 +183,7 @@ public partial class Arithmetic
             }
             else
             {
-                double plainSum = left.AsDouble() + right.AsDouble();
-                sum = plainSum;
+                sum = left.AsDouble() + right.AsDouble();
             }
             return new DoubleValue(sum);
         }
@@ -207,16 +206,9 @@ public partial class Arithmetic
             else
                 leftValue = left.AsDouble();
             double rightValue = (isUnsigned ? right.AsUnsigned() : right).AsDouble();
-            // Floating-point arithmetic never overflows in C#; results become Infinity. Both
-            // branches therefore compute the same product, and checkOverflow has no effect.
-            if (checkOverflow)
-            {
-                return new DoubleValue(leftValue * rightValue);
-            }
-            else
-            {
-                return new DoubleValue(leftValue * rightValue);
-            }
+            // Floating-point arithmetic never overflows in C#; results become Infinity, so
+            // checkOverflow has no effect.
+            return new DoubleValue(leftValue * rightValue);
         }
     }
 
@@ -270,7 +262,7 @@ public partial class Arithmetic
             return (ulong)singleValue;
         }
 
-        public override System.IntPtr AsIntPtr()
+        public override IntPtr AsIntPtr()
         {
             return IntPtr.Size == 4 ? new IntPtr((int)singleValue) : new IntPtr((long)singleValue);
         }
@@ -285,9 +277,9 @@ public partial class Arithmetic
             return (char)(ushort)singleValue;
         }
 
-        public override System.TypeCode GetTypeCode()
+        public override TypeCode GetTypeCode()
         {
-            return System.TypeCode.Single;
+            return TypeCode.Single;
         }
 
         public override double AsDouble()
@@ -316,15 +308,14 @@ public partial class Arithmetic
             {
                 rightValue = right.AsSingle();
             }
-            // The checked and unchecked paths are identical for floats. Overflow produces
-            // Infinity, not an exception.
-            return new SingleValue(checkOverflow ? leftValue - rightValue : leftValue - rightValue);
+            // checkOverflow has no effect for floats. Overflow produces Infinity, not an exception.
+            return new SingleValue(leftValue - rightValue);
         }
 
         public static StackValue Divide(StackValue left, StackValue right, bool isUnsigned)
         {
-            float leftValue = (!isUnsigned ? left : left.AsUnsigned()).AsSingle();
-            float rightValue = (!isUnsigned ? right : right.AsUnsigned()).AsSingle();
+            float leftValue = (isUnsigned ? left.AsUnsigned() : left).AsSingle();
+            float rightValue = (isUnsigned ? right.AsUnsigned() : right).AsSingle();
             // Division by zero gives Infinity or NaN rather than throwing.
             return new SingleValue(leftValue / rightValue);
         }
@@ -357,8 +348,8 @@ public partial class Arithmetic
         public static StackValue Compare(StackValue left, StackValue right, bool isUnsigned)
         {
             int result;
-            float leftValue = (!isUnsigned ? left : left.AsUnsigned()).AsSingle();
-            float rightValue = (!isUnsigned ? right : right.AsUnsigned()).AsSingle();
+            float leftValue = (isUnsigned ? left.AsUnsigned() : left).AsSingle();
+            float rightValue = (isUnsigned ? right.AsUnsigned() : right).AsSingle();
             if (leftValue == rightValue)
             {
                 result = 2;
@@ -380,28 +371,22 @@ public partial class Arithmetic
             float rightValue;
             if (isUnsigned)
             {
-                var unwrappedLeft = left.AsUnsigned();
-                leftValue = unwrappedLeft.AsSingle();
-                var unwrappedRight = right.AsUnsigned();
-                rightValue = unwrappedRight.AsSingle();
+                leftValue = left.AsUnsigned().AsSingle();
+                rightValue = right.AsUnsigned().AsSingle();
             }
             else
             {
                 leftValue = left.AsSingle();
                 rightValue = right.AsSingle();
             }
-            return new SingleValue(checkOverflow ? leftValue * rightValue : leftValue * rightValue);
+            return new SingleValue(leftValue * rightValue);
         }
 
         public static StackValue Add(StackValue left, StackValue right, bool checkOverflow, bool isUnsigned)
         {
-            float leftValue;
-            float rightValue;
-            var leftSingle = (!isUnsigned ? left : left.AsUnsigned()).AsSingle();
-            leftValue = leftSingle;
-            var rightSingle = isUnsigned ? right.AsUnsigned().AsSingle() : right.AsSingle();
-            rightValue = rightSingle;
-            return new SingleValue(checkOverflow ? leftValue + rightValue : leftValue + rightValue);
+            float leftValue = (isUnsigned ? left.AsUnsigned() : left).AsSingle();
+            float rightValue = isUnsigned ? right.AsUnsigned().AsSingle() : right.AsSingle();
+            return new SingleValue(leftValue + rightValue);
         }
 
         public override object GetRawValue()

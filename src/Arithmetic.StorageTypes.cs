@@ -73,7 +73,7 @@ public partial class Arithmetic
             return new DoubleValue(x / y);
         }
 
-        public override nuint ToUIntPtr()
+        public override UIntPtr ToUIntPtr()
         {
             ulong result;
             // The UIntPtr(ulong) constructor throws OverflowException on a 32-bit process when the
@@ -151,7 +151,7 @@ public partial class Arithmetic
         public override bool AsBoolean()
         {
             // Only null gives false. An empty string gives true.
-            return (object)text != null;
+            return text != null;
         }
 
         public override Type AsType()
@@ -785,7 +785,7 @@ public partial class Arithmetic
             return inner.AsDouble();
         }
 
-        public override nint AsIntPtr()
+        public override IntPtr AsIntPtr()
         {
             return inner.AsIntPtr();
         }

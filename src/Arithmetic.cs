@@ -1,5 +1,5 @@
 public partial class Arithmetic {
-    public sealed partial class IntegerValue : Arithmetic.NumberBase {
+    public sealed partial class IntegerValue : NumberBase {
         private int intValue;
 
         public IntegerValue(int value) {
@@ -169,7 +169,7 @@ public partial class Arithmetic {
         }
     }
 
-    public sealed partial class Int64Value : Arithmetic.NumberBase {
+    public sealed partial class Int64Value : NumberBase {
         private long longValue;
 
         public Int64Value(long value) {
@@ -412,8 +412,7 @@ public partial class Arithmetic {
         }
 
         public override unsafe void* AsPointer() {
-            System.IntPtr pointer = AsIntPtr();
-            return pointer.ToPointer();
+            return AsIntPtr().ToPointer();
         }
 
         public override long AsInt64() {
